@@ -109,7 +109,7 @@ public class LogControler
 	//used to determine whether the LogControler is in Reader or in Writer mode.
 	Mode mode = Mode.NONE;
 	//Properties for upload file
-	private string m_FtpHost = @"ftp://ftp.phpnet.org/";
+	private string m_FtpHost = Environment.GetEnvironmentVariable("LOG_FTP_HOST") ?? @"ftp://ftp.phpnet.org/";
 	private string m_FtpUsername = "ftp_user";
 	private string m_FtpPassword = "<FTP_PASSWORD>";
 
@@ -208,10 +208,10 @@ public class LogControler
 	//for uncompress/read gamelogs
 	public void StartLog(string fname, Mode m)
 	{
-		filename = fname;
 		// Closes whatever was open before the mode changes; an open writer gets its ENDGAME entry
 		// and closing bracket here.
 		StopLog();
+		filename = fname;
 		mode = m;
 
 		try
@@ -627,13 +627,9 @@ public class LogControler
 		return "\"" + paramName + "\":" + num;
 	}
 
-	/// <summary>
-	/// Uses the current culture, so on some locales the number is written with a comma and the
-	/// entry is no longer valid JSON.
-	/// </summary>
 	string FloatToJson(float num, string paramName)
 	{
-		return "\"" + paramName + "\":" + num;
+		return "\"" + paramName + "\":" + num.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
 	}
 	//define logs name
@@ -735,7 +731,7 @@ public class LogControler
 	// state est un etat 'visible' où pas, donc deux valeurs possibles 'visible' ou 'invisible'
 	string DataToJson(int sample, float reactionTime, bool success, string state, string direction, float soundShift)
 	{
-		string statsJson = @"{""sample"":" + sample + @", ""reactionTime"":" + reactionTime.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + @", ""success"":" + success.ToString() + @", ""state"":""" + state + @""", ""direction"":""" + direction + @""", ""soundShift"":" + soundShift.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "}";
+		string statsJson = @"{""sample"":" + sample + @", ""reactionTime"":" + reactionTime.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + @", ""success"":" + (success ? "true" : "false") + @", ""state"":""" + state + @""", ""direction"":""" + direction + @""", ""soundShift"":" + soundShift.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "}";
 
 		return statsJson;
 	}

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Data;
+using static Data;
 
 /// <summary>
 /// Root of the StagesSettings JSON; settings are looked up by the stage number, so list order must

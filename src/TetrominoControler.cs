@@ -44,7 +44,7 @@ public class Tetromino
     }
 
     /// <summary>
-    /// Returns the vector from cube 0 to the lowest cube, found by world y. Example: centre (0,0)
+    /// Returns the vector from cube 0 to the lowest cube, found by local y. Example: centre (0,0)
     /// and lowest (0,-1) give (0,1).
     /// </summary>
     public Vector3 GetBottomOffset ()
@@ -52,7 +52,7 @@ public class Tetromino
         Vector3 center = cubes[0].transform.localPosition;
         Vector3 bottom = center;
         for (int i = 1; i < cubes.Length; i++) {
-            if (cubes[i].transform.position.y < bottom.y) {
+            if (cubes[i].transform.localPosition.y < bottom.y) {
                 bottom = cubes[i].transform.localPosition;
             }
         }
