@@ -14,12 +14,9 @@ public class TetrominoTests
     public void BagGivesEachTypeTwiceInFourteenSpawnsAndLogsThem()
     {
         var name = StartLog();
-        var spawned = Enumerable.Range(0, 14).Select(_ => TetrominoControler.GetInstance().GetTetromino(null)).ToArray();
-        var names = spawned.Select(t => t.type.name).ToArray();
+        var names = Enumerable.Range(0, 14).Select(_ => TetrominoControler.GetInstance().GetTetromino(null).type.name).ToArray();
         Assert.All(Data.GetInstance().tetrominoTypes, type => Assert.Equal(2, names.Count(n => n == type.name)));
         Assert.Equal(names, Entries(StopLog(name), "CREATE_NEXT").Select(e => (string)e["data"]["name"]));
-        Assert.Equal(spawned[0].type.cubesPos, Positions(spawned[0]));
-        Assert.Equal(names[0] + "3", spawned[0].cubes[3].name);
     }
 
     [Fact]

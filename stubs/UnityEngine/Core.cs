@@ -37,7 +37,7 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
     }
 
-    public enum KeyCode { None, Space, LeftArrow, RightArrow, DownArrow, UpArrow }
+    public enum KeyCode { None, Space }
 
     public enum RuntimePlatform { LinuxPlayer }
 
