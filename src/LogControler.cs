@@ -237,6 +237,7 @@ public class LogControler
 		{
 			Debug.Log("Can not open/create file " + fname);
 			Debug.Log(e.ToString());
+			mode = Mode.NONE;
 		}
 	}
 
