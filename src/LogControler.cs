@@ -183,7 +183,7 @@ public class LogControler
 		// Cast to uint keeps a negative hash free of a minus sign inside the name.
 		var hash = (uint)SystemInfo.deviceUniqueIdentifier.GetHashCode();
 
-        string res2 = hash + "-" + index + "__" + now.ToString("yyyy-MM-dd_HH") + "h"
+        string logName = hash + "-" + index + "__" + now.ToString("yyyy-MM-dd_HH") + "h"
          + now.ToString("mm") + "m"
          + now.ToString("ss") + "s" + "_stage" + stage
          + ".log";
@@ -202,7 +202,7 @@ public class LogControler
 			Debug.Log("Can not create file " + file.FullName);
 			Debug.Log(e.ToString());
 		}
-		return res2;
+		return logName;
 	}
 
 	//for uncompress/read gamelogs
