@@ -251,7 +251,7 @@ public class LogControler
 		}
 		else if (mode == Mode.WRITER)
 		{
-			string entry = EntryToJson((int)(Time.frameCount), EventType.ENDGAME, EventStatus.DONE, null, true);
+			string entry = EntryToJson(Time.frameCount, EventType.ENDGAME, EventStatus.DONE, null, true);
 			WriteEntry(entry);
 			writer.Write("]");
 			writer.Close();
