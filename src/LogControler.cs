@@ -212,13 +212,15 @@ public class LogControler
 		// and closing bracket here.
 		StopLog();
 		filename = fname;
-		mode = m;
 
 		try
 		{
-			if (mode == Mode.READER)
+			// The mode is set only once its stream is open, so a file that can't be opened or
+			// created leaves the log closed.
+			if (m == Mode.READER)
 			{
 				reader = new StreamReader(filename);
+				mode = m;
 
 				ReadFile();
 			}
@@ -230,6 +232,7 @@ public class LogControler
 				// Opened in append mode, so reusing a name adds a second "[ ... ]" block to the
 				// same file.
 				writer = new StreamWriter(Application.persistentDataPath + "/DynaTrisLogs/" + fname, true);
+				mode = m;
 				writer.Write("[");
 			}
 		}
@@ -237,7 +240,6 @@ public class LogControler
 		{
 			Debug.Log("Can not open/create file " + fname);
 			Debug.Log(e.ToString());
-			mode = Mode.NONE;
 		}
 	}
 
